@@ -64,7 +64,7 @@ public class AudioTests
         audio.PlaySFX(SFX.MUNCH, 1.5f);
         Scene.Run(2f);
         audio.PlaySFX(SFX.CREDITS);
-        Scene.Run(1.5f);
+        Scene.Run(0.5f);
         Assert.Equal("SFX_Munch", sfx[0].clip.name);
         Assert.Equal(1.5f, sfx[0].pitch);
         Assert.Equal("SFX_Credits", sfx[1].clip.name);
@@ -96,7 +96,7 @@ public class AudioTests
         AudioSource[] voices = Scene.Sources(audio, "VOICE");
         audio.PlayVoice(1);
         Scene.Run(1f);
-        Assert.All(voices, s => Assert.Equal("Voice_1", s.clip.name));
+        Assert.All(voices, s => Assert.Equal("Voice_Elder Flower", s.clip.name));
         Assert.All(voices, s => Assert.True(s.isPlaying));
         Assert.All(voices, s => Assert.InRange(s.pitch, 0.9f, 1.1f));
         audio.StopVoice();

@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,47 +6,38 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Builds objects as a scene holds them, setting private serialized fields as Unity's scene
-/// loader does.
+/// Starts each test from an empty scene and steps it through the frame loop.
 /// </summary>
 public static class Scene
 {
     public const float Frame = 0.02f;
-
-    public static void Set(object target, string field, object value)
-    {
-        target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
-    }
 
     public static void Run(float seconds)
     {
         for (int i = (int)System.Math.Round(seconds / Frame); i > 0; i--) EngineLoop.Step(Frame);
     }
 
-    /// <summary>
-    /// An empty scene holding RhythmHandler, AudioListener, then AudioManager on one GameObject.
-    /// </summary>
     public static AudioManager Audio()
     {
         EngineLoop.Reset();
-        GameObject go = new GameObject("Audio");
-        go.AddComponent<RhythmHandler>();
-        go.AddComponent<AudioListener>();
-        AudioManager audio = go.AddComponent<AudioManager>();
-        Set(audio, "_tracks", Clips("GameChallenge", "GameSlow"));
-        Set(audio, "_sfx", Clips("SFX_Bus", "SFX_Step", "SFX_Munch", "SFX_Credits"));
-        Set(audio, "_voices", Clips("Voice_0", "Voice_1"));
+        AudioManager audio = Scenes.BuildAudio();
         audio.Init();
         return audio;
+    }
+
+    /// <summary>
+    /// The game scene after its first frame.
+    /// </summary>
+    public static GameScene Game()
+    {
+        EngineLoop.Reset();
+        GameScene game = Scenes.BuildGame();
+        EngineLoop.Step(Frame);
+        return game;
     }
 
     public static AudioSource[] Sources(Component owner, string name)
     {
         return owner.transform.children.Where(c => c.name == name).Select(c => c.GetComponent<AudioSource>()).ToArray();
-    }
-
-    private static AudioClip[] Clips(params string[] names)
-    {
-        return names.Select(n => AudioClip.Create(n, 44100 * 3, 1, 44100, false)).ToArray();
     }
 }

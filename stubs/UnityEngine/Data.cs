@@ -49,6 +49,11 @@ namespace UnityEngine.SceneManagement
 {
     public static class SceneManager
     {
+        /// <summary>
+        /// A load takes this long in game time, so a loading scene shows meanwhile.
+        /// </summary>
+        private const double _loadTime = 1.0;
+        private static double _loadAt;
         private static int _pendingIndex;
         private static AsyncOperation _pending;
 
@@ -59,10 +64,12 @@ namespace UnityEngine.SceneManagement
         public static event Action<int> sceneLoaded;
 
         /// <summary>
-        /// On a later frame the current scene's objects go and the scene of that build index loads.
+        /// On the first frame after the load time the current scene's objects go and the scene of
+        /// that build index loads.
         /// </summary>
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex)
         {
+            _loadAt = Time.now + _loadTime;
             _pendingIndex = sceneBuildIndex;
             _pending = new AsyncOperation();
             return _pending;
@@ -70,7 +77,7 @@ namespace UnityEngine.SceneManagement
 
         internal static void LoadPending()
         {
-            if (_pending == null) return;
+            if (_pending == null || Time.now < _loadAt) return;
             AsyncOperation operation = _pending;
             _pending = null;
             EngineLoop.ClearScene();

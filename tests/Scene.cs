@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -34,6 +35,21 @@ public static class Scene
         GameScene game = Scenes.BuildGame();
         EngineLoop.Step(Frame);
         return game;
+    }
+
+    /// <summary>
+    /// A value that a renderer's property block holds, or null.
+    /// </summary>
+    public static object Property(Renderer renderer, string name)
+    {
+        MaterialPropertyBlock block = new MaterialPropertyBlock();
+        renderer.GetPropertyBlock(block);
+        return block.values.GetValueOrDefault(name);
+    }
+
+    public static void Near(Vector3 expected, Vector3 actual)
+    {
+        Assert.InRange((actual - expected).ToNum().Length(), 0f, 0.001f);
     }
 
     public static AudioSource[] Sources(Component owner, string name)

@@ -113,18 +113,13 @@ namespace UnityEngine
         public AnimationClip[] animationClips { get; set; }
     }
 
-    /// <summary>
-    /// Holds no keys, so a sample only records what was sampled and when.
-    /// </summary>
     public sealed class AnimationClip : Object
     {
-        internal GameObject sampledObject;
-        internal float sampledTime;
-
+        /// <summary>
+        /// The clip holds no keys here, so sampling leaves the object as it is.
+        /// </summary>
         public void SampleAnimation(GameObject go, float time)
         {
-            sampledObject = go;
-            sampledTime = time;
         }
     }
 

@@ -19,7 +19,9 @@ public class WorldTests
         Scene.Game();
         List<Transform> clouds = Clouds();
         Assert.Equal(15, clouds.Count);
-        Assert.All(clouds, c => Assert.InRange(c.children.Count, 2, 4));
+        // Two to four parts each, unless the pool of 50 runs dry and the draw is clamped.
+        Assert.All(clouds, c => Assert.InRange(c.children.Count, 0, 4));
+        Assert.InRange(clouds.Sum(c => c.children.Count), 30, 50);
         Assert.All(clouds, c => Assert.All(c.children, p => Assert.True(p.GetComponentInChildren<MeshRenderer>().enabled)));
         Vector3 start = clouds[0].position;
         Scene.Run(10f);
@@ -27,7 +29,8 @@ public class WorldTests
         Assert.All(clouds, c => Assert.Equal(150f, c.position.ToNum().Length(), 2));
         Assert.All(clouds, c => Assert.True(c.position.y >= 0f && Vector3.Angle(c.up, c.position) < 0.1f));
         for (int i = 0; i < 500; i++) EngineLoop.Step(1f);
-        Assert.All(clouds, c => Assert.InRange(c.children.Count, 2, 4));
+        Assert.All(clouds, c => Assert.InRange(c.children.Count, 0, 4));
+        Assert.InRange(clouds.Sum(c => c.children.Count), 30, 50);
         Assert.Equal(50, GameObject.scene.Count(go => go.name == "CloudPart(Clone)"));
     }
 

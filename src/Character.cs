@@ -293,8 +293,8 @@ public class Character : MonoBehaviour, IHintable
             _eyesAABBs[i] = new Vector4(uvMin.x, uvMin.y, uvMax.x - uvMin.x, uvMax.y - uvMin.y);
             _pupilsBlocks[i].SetVector(_eyesAABBName, _eyesAABBs[i]);
 
-            // Index 1 is marked as the left eye; index 0 keeps the material's default.
-            if (i == 1)
+            // Index 0 is marked as the left eye; index 1 keeps the material's default.
+            if (i == 0)
                 _pupilsBlocks[i].SetFloat("_IsLeft", 1f);
             _pupilsRenderers[i].SetPropertyBlock(_pupilsBlocks[i]);
         }

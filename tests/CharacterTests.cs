@@ -35,6 +35,9 @@ public class CharacterTests
         Assert.Contains(Scene.Property(Serialized.Get<Renderer>(c, "_mouthRenderer"), "_TexOffset"), new object[] { new Vector4(0f, 0f, 0f, 0f), new Vector4(0f, -0.125f, 0f, 0f) });
         Assert.Contains(eyes, e => e.Eye.x == 0.125f && e.PupilBox.x == 0.125f);
         Assert.Equal(1f, Property(c, "_pupilsRenderers", "_Offset").z);
+        SkinnedMeshRenderer[] pupils = Serialized.Get<SkinnedMeshRenderer[]>(c, "_pupilsRenderers");
+        Assert.Equal(1f, Scene.Property(pupils[0], "_IsLeft"));
+        Assert.Null(Scene.Property(pupils[1], "_IsLeft"));
     }
 
     [Fact]

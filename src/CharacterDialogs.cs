@@ -59,7 +59,7 @@ public class CharacterDialogs
         List<int> tempMainIds = new List<int>();
         // The file needs at least 15 lines in a fixed order; a line of just "-" leaves that
         // category unset.
-        string[] lines = idData.Split(new string[] { "\n" }, System.StringSplitOptions.None);
+        string[] lines = idData.Split(new string[] { "\r\n", "\n" }, System.StringSplitOptions.None);
         string[] tempLine;
         _canPromise = true;
         _curMainIds = new Stack<int>();

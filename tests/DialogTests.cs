@@ -108,10 +108,13 @@ public class DialogTests
     public void ADashLineLeavesItsCategoryUnset()
     {
         List<Dialog> list = JsonUtility.FromJson<DialogData>(Resources.Load<TextAsset>("Dialogs/dandelion").text).dialogs;
-        CharacterDialogs dialogs = new CharacterDialogs(list);
-        dialogs.InitIds(string.Join("\n", Enumerable.Repeat("-", 10)) + "\n8\n-\n-\n-\n-");
-        Assert.Equal("Hm.", dialogs.GetCurrentDialog().lines[0].text);
-        Assert.True(dialogs.CheckPromised());
+        foreach (string newline in new[] { "\n", "\r\n" })
+        {
+            CharacterDialogs dialogs = new CharacterDialogs(list);
+            dialogs.InitIds(string.Join(newline, Enumerable.Repeat("-", 10).Append("8").Concat(Enumerable.Repeat("-", 4))));
+            Assert.Equal("Hm.", dialogs.GetCurrentDialog().lines[0].text);
+            Assert.True(dialogs.CheckPromised());
+        }
     }
 
     [Fact]

@@ -419,14 +419,14 @@ public class Character : MonoBehaviour, IHintable
         // The pupil shader is given the eye's UV box shifted by the same atlas offset as the eye
         // texture, so the pupil stays inside the shown eye frame; e.g. eye id 2 moves the box down
         // by 0.25 in V.
-        _tempAABB.x += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeLeftId].x + (isEyesClosed ? _closedEyesOffsetDelta.x : 0);
-        _tempAABB.y += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeLeftId].y + (isEyesClosed ? _closedEyesOffsetDelta.y : 0);
+        _tempAABB.x += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeLeftId].x + (isEyesClosed && _faceReactions[_curFaceReactionId].EyeLeftId < 4 ? _closedEyesOffsetDelta.x : 0);
+        _tempAABB.y += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeLeftId].y + (isEyesClosed && _faceReactions[_curFaceReactionId].EyeLeftId < 4 ? _closedEyesOffsetDelta.y : 0);
         _pupilsBlocks[0].SetVector(_eyesAABBName, _tempAABB);
         _pupilsRenderers[0].SetPropertyBlock(_pupilsBlocks[0]);
 
         _tempAABB = _eyesAABBs[1];
-        _tempAABB.x += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeRightId].x + (isEyesClosed ? _closedEyesOffsetDelta.x : 0);
-        _tempAABB.y += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeRightId].y + (isEyesClosed ? _closedEyesOffsetDelta.y : 0);
+        _tempAABB.x += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeRightId].x + (isEyesClosed && _faceReactions[_curFaceReactionId].EyeRightId < 4 ? _closedEyesOffsetDelta.x : 0);
+        _tempAABB.y += _eyesOffsets[_faceReactions[_curFaceReactionId].EyeRightId].y + (isEyesClosed && _faceReactions[_curFaceReactionId].EyeRightId < 4 ? _closedEyesOffsetDelta.y : 0);
         _pupilsBlocks[1].SetVector(_eyesAABBName, _tempAABB);
         _pupilsRenderers[1].SetPropertyBlock(_pupilsBlocks[1]);
     }

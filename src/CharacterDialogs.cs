@@ -264,15 +264,18 @@ public class CharacterDialogs
     public Dialog GetRaceAnnouncement(int id, string racerOneName, string racerTwoName)
     {
         string tempLine;
+        DialogLine line;
+        Dialog dialog = new Dialog(_dialogs[_raceAnnouncementIds[id]].id, new List<DialogLine>());
         for (int i = 0; i < _dialogs[_raceAnnouncementIds[id]].lines.Count; i++)
         {
-            // Placeholders are replaced in the stored dialog itself, so later calls find no tags
-            // and keep the first names used.
+            // Placeholders are replaced in a copy, so the stored dialog keeps its tags for later
+            // calls.
             tempLine = _dialogs[_raceAnnouncementIds[id]].lines[i].text.Replace(_racerOneTag, racerOneName);
             tempLine = tempLine.Replace(_racerTwoTag, racerTwoName);
-            _dialogs[_raceAnnouncementIds[id]].lines[i].text = tempLine;
+            line = _dialogs[_raceAnnouncementIds[id]].lines[i];
+            dialog.lines.Add(new DialogLine(line.line_id, line.char_id, tempLine, line.look_at_id, line.reaction_id, line.animation_id));
         }
-        return _dialogs[_raceAnnouncementIds[id]];
+        return dialog;
     }
 
     public Dialog GetStartAnnouncement(int id)
@@ -283,13 +286,16 @@ public class CharacterDialogs
     public Dialog GetWinAnnouncement(int id, string racerOneName, string racerTwoName)
     {
         string tempLine;
+        DialogLine line;
+        Dialog dialog = new Dialog(_dialogs[_winAnnouncementIds[id]].id, new List<DialogLine>());
         for (int i = 0; i < _dialogs[_winAnnouncementIds[id]].lines.Count; i++)
         {
             tempLine = _dialogs[_winAnnouncementIds[id]].lines[i].text.Replace(_racerOneTag, racerOneName);
             tempLine = tempLine.Replace(_racerTwoTag, racerTwoName);
-            _dialogs[_winAnnouncementIds[id]].lines[i].text = tempLine;
+            line = _dialogs[_winAnnouncementIds[id]].lines[i];
+            dialog.lines.Add(new DialogLine(line.line_id, line.char_id, tempLine, line.look_at_id, line.reaction_id, line.animation_id));
         }
-        return _dialogs[_winAnnouncementIds[id]];
+        return dialog;
     }
 
     public Dialog GetStartRaceRemark(int raceId)

@@ -123,7 +123,7 @@ public class CloudManager : MonoBehaviour
                 prevPartPos = parts[i].SetPosition(prevPartPos);
                 parts[i].Activate();
             }
-            _curDir = Quaternion.Euler(Vector3.right * _maxAngle * (t)) * _dir;
+            _curDir = Quaternion.Euler(Vector3.left * _maxAngle * (t)) * _dir;
             _transform.localPosition = _curDir * _distance;
         }
         public bool UpdatePosition()

@@ -517,7 +517,7 @@ public class Character : MonoBehaviour, IHintable
         // A time of zero or less falls back to _lookTime, 0.5 s.
         if(time > 0f) _curLockLookTime = time;
         else _curLockLookTime = _lookTime;
-        StartCoroutine(_onLockCameraOnPoint());
+        StartCoroutine(_onLockEyesOnPoint());
     }
 
     public Vector3 GetHeadPosition()
@@ -754,7 +754,7 @@ public class Character : MonoBehaviour, IHintable
     /// <summary>
     /// Плавно поворачивает голову в заданном направлении взгляда.
     /// </summary>
-    private IEnumerator _onLockCameraOnPoint()
+    private IEnumerator _onLockEyesOnPoint()
     {
         Debug.Log("LOCKING CAMERA");
         float t = 0;

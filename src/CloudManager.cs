@@ -201,8 +201,7 @@ public class CloudManager : MonoBehaviour
     {
         for (int i = 0; i < _clouds.Length; i++)
         {
-            bool rc = _clouds[i].UpdatePosition();
-            if (rc)
+            if (_clouds[i].UpdatePosition())
             {
                 ResetCloud(i, false);
             }
